@@ -3,6 +3,7 @@ using LazyCache;
 using Ninject;
 using Plugin.Extension;
 using Resto.Front.Api;
+using Resto.Front.Api.UI;
 using Serilog;
 using System;
 using System.Reactive.Disposables;
