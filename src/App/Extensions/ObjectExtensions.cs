@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Text;
+using System.Xml;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 
@@ -23,11 +25,13 @@ namespace UniversalCommunicatorPlugin.App.Extensions
 
 		public static string ToXml<T>(this T value)
 		{
-			using (var writer = new StringWriter())
+			var result = new StringBuilder();
+			using (var writer = XmlWriter.Create(result, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
 			{
 				new XmlSerializer(typeof(T)).Serialize(writer, value);
-				return writer.ToString();
 			}
+
+			return result.ToString();
 		}
 
 		public static uint TryToUInt32Parse(this decimal value)
