@@ -61,6 +61,7 @@ namespace Clients.Ixtano
 	{
 		private readonly IAppCache _cache;
 		private readonly string _path;
+		private string _terminalId;
 
 		public IxtanoClient(IAppCache cache, string configsDirectory)
 		{
@@ -68,7 +69,7 @@ namespace Clients.Ixtano
 			_path = Path.Combine(configsDirectory, "ixtano.json");
 		}
 
-		public string TerminalId => Read().TerminalId;
+		public string TerminalId => _terminalId ?? (_terminalId = Read().TerminalId);
 
 		public List<ProductDto> GetMenuItems() => _cache.GetOrAdd("IxtanoMenu", () => Read().Products);
 
