@@ -104,7 +104,7 @@ namespace UniversalCommunicatorPlugin.Tests
 			Assert.Equal(
 				new[] { "ikpu0 pack0 2000 20000 2000 12 1929", "ikpu1 pack1 1000 1000 0 12 107", "ikpu2 pack2 1000 5000 0 12 536", "ikpu0 pack0 1000 5000 1000 12 429" },
 				request.SaleParams.Items.Select(q => $"{q.ClassCode} {q.Barcode} {q.Amount} {q.Price} {q.Discount} {q.VatPercent} {q.Vat}"));
-			Assert.Equal(28000, request.SaleParams.ReceivedCash + request.SaleParams.ReceivedCard);
+			Assert.Equal((18000L, 10000L), (request.SaleParams.ReceivedCash, request.SaleParams.ReceivedCard));
 		}
 
 		[Fact]

@@ -82,7 +82,7 @@ namespace UniversalCommunicatorPlugin.App.Helpers
 				result.SaleParams.Items.AddRange(GetSaleItem(in rootItem).Where(q => q.Price > 0));
 			}
 
-			var receivedCard = (order.Payments.Where(x => x.Type.Kind != Resto.Front.Api.Data.Payments.PaymentTypeKind.Card)
+			var receivedCard = (order.Payments.Where(x => x.Type.Kind == Resto.Front.Api.Data.Payments.PaymentTypeKind.Card)
 				.Sum(x => x.Sum) * 100).TryToUInt32Parse();
 
 			var orderAmount = result.SaleParams.Items.Sum(q => q.Price);
