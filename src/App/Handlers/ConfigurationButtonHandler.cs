@@ -26,7 +26,7 @@ namespace UniversalCommunicatorPlugin.App.Handlers
 			PluginContext.Operations.AddButtonToPluginsMenu("UC: Конфигурация", ShowConfigurationView)
 				.DisposeWith(disposables);
 
-			PluginContext.Operations.AddButtonToPluginsMenu("UC: Синхронизация данных Ixtano EPOS", UpdateIxtanoDate)
+			PluginContext.Operations.AddButtonToPluginsMenu("UC: Синхронизация данных Ixtano EPOS", UpdateIxtanoData)
 				.DisposeWith(disposables);
 
 			_logger = logger;
@@ -36,7 +36,7 @@ namespace UniversalCommunicatorPlugin.App.Handlers
 			_ixtanoConfig = PluginContext.Container.Get<IIxtanoConfig>();
 		}
 
-		private void UpdateIxtanoDate((IViewManager, IReceiptPrinter) obj)
+		private void UpdateIxtanoData((IViewManager, IReceiptPrinter) obj)
 		{
 			try
 			{
