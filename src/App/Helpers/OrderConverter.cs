@@ -140,10 +140,10 @@ namespace UniversalCommunicatorPlugin.App.Helpers
 				Amount = (amount * 1000).TryToUInt32Parse(),
 				Barcode = barcode,
 				Name = name,
-				Price = (long)(fullPrice * 100).TryToUInt32Parse(),
+				Price = (fullPrice * 100).TryToUInt32Parse(),
 				VatPercent = vatPercent.TryToUInt32Parse(),
 				ClassCode = ikpu,
-				Discount = (long)((fullPrice - resultPrice) * 100).TryToUInt32Parse(),
+				Discount = ((fullPrice - resultPrice) * 100).TryToUInt32Parse(),
 				Vat = (resultPrice * 100).GetVatSum(vatPercent),
 			};
 		}
